@@ -35,6 +35,15 @@ public class ProgramTests {
     }
 
     [Fact]
+    public void PersonaRunsTheCopiedMethodAndCobayaReadsItsAddedField() {
+        var (output, error) = Run(typeof(Persona));
+        Assert.Equal(new[] {
+            "Método: Int32 mymethod(Int32, Cobaya)", "Metodo: Int32 mymethod(Int32, Cobaya)",
+            "Pereda is god: 4", "Pereda is god: 4", "", "Int32 impar", "-1", "-1", "" }, output);
+        Assert.Equal("", error);
+    }
+
+    [Fact]
     public void PrototypeTestPassesAllButTheCompiledGetXChecks() {
         var (output, error) = Run(typeof(Figura));
         Assert.Equal(30, output.Count(line => line.Contains("Bien")));
