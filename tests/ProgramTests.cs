@@ -44,16 +44,16 @@ public class ProgramTests {
     }
 
     [Fact]
-    public void PrototypeTestPassesAllButTheCompiledGetXChecks() {
+    public void PrototypeTestPassesAllItsChecks() {
         var (output, error) = Run(typeof(Figura));
-        Assert.Equal(30, output.Count(line => line.Contains("Bien")));
+        Assert.Equal(32, output.Count(line => line.Contains("Bien")));
         Assert.DoesNotContain(output, line => line.Contains("Mal"));
         Assert.Contains("El resultado del mensaje getNumero al objeto figura es \"1\".", output);
         Assert.Contains("El resultado del mensaje getNumero al objeto circunferencia es \"2\".", output);
         Assert.Contains("El resultado del mensaje getX al objeto figura es \"-1\".", output);
         Assert.Contains("El resultado del mensaje getX al objeto circunferencia es \"-1\".", output);
-        string mal = "Mal, el valor de getX no coincide con el de Metodos::getX.";
-        Assert.Equal(new[] { mal, mal, "" }, error.Split(Environment.NewLine));
+        Assert.Equal(2, output.Count(line => line == "Bien, el resultado del mensaje getX coincide con el de Metodos::getX."));
+        Assert.Equal("", error);
     }
 
     [Fact]

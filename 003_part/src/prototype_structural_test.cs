@@ -249,9 +249,8 @@ public class TestMain {
             Console.WriteLine("El resultado del mensaje " + nombre + " al objeto " + figura + " es \"" + resultado + "\".");
 
             Metodos m = new Metodos();
-            // Compares a fresh Metodos instance's getX (-1) with the direct call figura.getX(),
-            // not with resultado from the runtime invoke.
-            igual = (m.getX() == figura.getX());
+            // Compares a fresh Metodos instance's getX (-1) with resultado from the runtime invoke.
+            igual = (m.getX() == resultado);
             if (!igual)
                 Console.Error.WriteLine("Mal, el valor de " + nombre + " no coincide con el de Metodos::" + nombre + ".");
             else

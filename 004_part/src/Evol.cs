@@ -113,8 +113,8 @@ public class StructuralDemo : BaseRecord {
             MethodInfo m_ma = typeof(Metodos).GetMethod("EmptyMethodOne");
             NativeStructural.addMethod(typeof(BaseRecord), m_ma); //Se añade método en tiempo de ejecución de forma estructural
 
-            a.Reset();
-            b.Reset();
+            NativeStructural.invoke(a, m_ma, m_ma.GetParameters(), null);
+            NativeStructural.invoke(b, m_ma, m_ma.GetParameters(), null);
         } catch (Exception e){
             Console.WriteLine("Mal, no se ha añadido el método correctamente.");
             return; //Salimos
