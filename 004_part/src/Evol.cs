@@ -82,10 +82,10 @@ public class StructuralDemo : BaseRecord {
         try {
             // The third argument is the initial value 0; both existing instances must see the new
             // field, including b through inheritance.
-            RuntimeStructuralFieldInfo new_a = new RuntimeStructuralFieldInfo("Number", typeof(int), 0);
-            NativeStructural.addField(typeof(BaseRecord), new_a); //Se añade campo en tiempo de ejecución de forma estructural
-            int aA = a.Number;
-            int aB = b.Number;
+            RuntimeStructuralFieldInfo new_Number = new RuntimeStructuralFieldInfo("Number", typeof(int), 0);
+            NativeStructural.addField(typeof(BaseRecord), new_Number); //Se añade campo en tiempo de ejecución de forma estructural
+            int numberA = a.Number;
+            int numberB = b.Number;
         } catch (Exception e){
             Console.WriteLine(" Mal, no se ha añadido el atributo correctamente.");
             return; //Salimos
@@ -110,11 +110,11 @@ public class StructuralDemo : BaseRecord {
 
         //(Evolución) Añadir el método EmptyMethodOne al tipo BaseRecord
         try{
-            MethodInfo m_ma = typeof(Metodos).GetMethod("EmptyMethodOne");
-            NativeStructural.addMethod(typeof(BaseRecord), m_ma); //Se añade método en tiempo de ejecución de forma estructural
+            MethodInfo m_EmptyMethodOne = typeof(Metodos).GetMethod("EmptyMethodOne");
+            NativeStructural.addMethod(typeof(BaseRecord), m_EmptyMethodOne); //Se añade método en tiempo de ejecución de forma estructural
 
-            NativeStructural.invoke(a, m_ma, m_ma.GetParameters(), null);
-            NativeStructural.invoke(b, m_ma, m_ma.GetParameters(), null);
+            NativeStructural.invoke(a, m_EmptyMethodOne, m_EmptyMethodOne.GetParameters(), null);
+            NativeStructural.invoke(b, m_EmptyMethodOne, m_EmptyMethodOne.GetParameters(), null);
         } catch (Exception e){
             Console.WriteLine("Mal, no se ha añadido el método correctamente.");
             return; //Salimos
@@ -122,13 +122,13 @@ public class StructuralDemo : BaseRecord {
 
         //(Evolución) Añadir el método EmptyMethodTwo al tipo BaseRecord
         try{
-            MethodInfo m_mc = typeof(Metodos).GetMethod("EmptyMethodTwo");
-            NativeStructural.addMethod(typeof(BaseRecord), m_mc); //Se añade método en tiempo de ejecución de forma estructural
+            MethodInfo m_EmptyMethodTwo = typeof(Metodos).GetMethod("EmptyMethodTwo");
+            NativeStructural.addMethod(typeof(BaseRecord), m_EmptyMethodTwo); //Se añade método en tiempo de ejecución de forma estructural
 
             // EmptyMethodTwo takes no parameters, so the parameter array is empty and no arguments
             // are passed.
-            NativeStructural.invoke(a, m_mc, m_mc.GetParameters(), null);
-            NativeStructural.invoke(b, m_mc, m_mc.GetParameters(), null);
+            NativeStructural.invoke(a, m_EmptyMethodTwo, m_EmptyMethodTwo.GetParameters(), null);
+            NativeStructural.invoke(b, m_EmptyMethodTwo, m_EmptyMethodTwo.GetParameters(), null);
         } catch (Exception e){
             Console.WriteLine("Mal, no se ha añadido el método correctamente.");
             return; //Salimos
