@@ -14,9 +14,8 @@ public class TestMain {
 		Object y;
 
 		// Second argument stays null, matching the Punto parameter of foo.
-		object [] anArray = new object[2];
-		anArray[0] = -78;
-		o = anArray;
+		o = new object[2];
+		o[0] = -78;
 
 		try {
 			NativeStructural.addMethod(tb.GetType(), m);
