@@ -60,8 +60,8 @@ public static void Main() {
             Console.WriteLine(resaux);
             
             //or in static knowing (string-logic)
-              int numpar = c.impar;
-              Console.WriteLine(numpar);
+              int numimpar = c.impar;
+              Console.WriteLine(numimpar);
             
         
 		} catch (Exception e){
